@@ -102,6 +102,17 @@ namespace ObviNo.Connectors45.DBF.Tests
             }
         }
 
+        /// <summary>
+        /// What TraceWriter has written to its log file so far.
+        /// </summary>
+        public static string TraceLog()
+        {
+            using (var stream = new FileStream(Path.Combine(Path.GetTempPath(), "SageProLog.txt"), FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite))
+            {
+                return new StreamReader(stream).ReadToEnd();
+            }
+        }
+
         public void Dispose()
         {
             Directory.Delete(Folder, true);

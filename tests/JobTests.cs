@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using Realisable.Connectors;
 using Realisable.Data.Transform;
@@ -146,10 +145,14 @@ namespace ObviNo.Connectors45.DBF.Tests
         {
             using (var company = new Company())
             {
+                const string refusal = "We do not support Import Type '4'";
+                int refusals = Company.TraceLog().Split(refusal).Length;
+
                 Audit audit = company.Push("4", eTransformErrorAction.HaltTransform,
                     company.Transaction("4", "Items", "sku", "X-1"));
 
                 Assert.Empty(audit.Events);
+                Assert.Equal(refusals + 1, Company.TraceLog().Split(refusal).Length);
                 Assert.Equal(2, company.Rows("arcust01").Count);
                 Assert.Equal(1041L, company.Rows("sysdata").Single(r => (string)r["sysid"] == "SO01")["int1"]);
             }
@@ -177,10 +180,7 @@ namespace ObviNo.Connectors45.DBF.Tests
             {
                 new PullMetaExtender { ConnectorSettings = company.System };
 
-                using (var stream = new FileStream(Path.Combine(Path.GetTempPath(), "SageProLog.txt"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                {
-                    Assert.Contains("Connect(***, Coid=01;Path=" + company.Folder + ")", new StreamReader(stream).ReadToEnd());
-                }
+                Assert.Contains("Connect(***, Coid=01;Path=" + company.Folder + ")", Company.TraceLog());
             }
         }
     }
