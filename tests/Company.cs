@@ -79,27 +79,19 @@ namespace ObviNo.Connectors45.DBF.Tests
         public List<Dictionary<string, object>> Rows(string table)
         {
             var rows = new List<Dictionary<string, object>>();
-            Execute(table, "SELECT * FROM " + table, reader =>
-            {
-                while (reader.Read())
-                {
-                    rows.Add(Enumerable.Range(0, reader.FieldCount).ToDictionary(reader.GetName, reader.GetValue));
-                }
-            });
-            return rows;
-        }
-
-        public void Execute(string table, string sql, Action<SqliteDataReader> read = null)
-        {
             using (var connection = new SqliteConnection("Pooling=False;Data Source=" + Path.Combine(Folder, table + ".dbf")))
             {
                 connection.Open();
-                using (SqliteCommand command = new SqliteCommand(sql, connection))
+                using (SqliteCommand command = new SqliteCommand("SELECT * FROM " + table, connection))
                 using (SqliteDataReader reader = command.ExecuteReader())
                 {
-                    read?.Invoke(reader);
+                    while (reader.Read())
+                    {
+                        rows.Add(Enumerable.Range(0, reader.FieldCount).ToDictionary(reader.GetName, reader.GetValue));
+                    }
                 }
             }
+            return rows;
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using System.Linq;
 using Realisable.Connectors;
 using Realisable.Data.Transform;
 using Realisable.Resources;
+using SampleData;
 using Xunit;
 
 namespace ObviNo.Connectors45.DBF.Tests
@@ -32,8 +33,8 @@ namespace ObviNo.Connectors45.DBF.Tests
             using (var company = new Company())
             {
                 // A table that only company 02 has.
-                company.Execute("sycpath", "INSERT INTO sycpath (tablid, compid, cdosdbf) VALUES ('GLMAST', '02', '/')");
-                company.Execute("sydflds", "INSERT INTO sydflds (tablid, fldno, fldsid, dtype, fldlen) VALUES ('GLMAST', 1, 'GLACNT', 'C', 6)");
+                SampleCompany.Insert(company.Folder, "sycpath", ("tablid", "GLMAST"), ("compid", "02"), ("cdosdbf", "/"));
+                SampleCompany.Insert(company.Folder, "sydflds", ("tablid", "GLMAST"), ("fldno", 1), ("fldsid", "GLACNT"), ("dtype", "C"), ("fldlen", 6));
                 var extender = new PullMetaExtender { ConnectorSettings = company.System };
 
                 Assert.Equal(new[] { "arcust", "iciloc", "icitem", "soaddr", "socomm", "somast", "sotran" }, extender.PermittedImports.Select(i => i.Id));

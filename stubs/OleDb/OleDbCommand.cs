@@ -9,7 +9,7 @@ using Microsoft.Data.Sqlite;
 
 namespace System.Data.OleDb
 {
-    public class OleDbCommand : IDisposable
+    public class OleDbCommand
     {
         private static readonly Regex TableReference = new Regex(@"(\b(?:FROM|JOIN|INTO|UPDATE)\s+)([^\s,()]+)", RegexOptions.IgnoreCase);
 
@@ -19,9 +19,9 @@ namespace System.Data.OleDb
             Connection = connection;
         }
 
-        public string CommandText { get; set; }
+        public string CommandText { get; private set; }
 
-        public OleDbConnection Connection { get; set; }
+        public OleDbConnection Connection { get; private set; }
 
         /// <summary>
         /// Returns the number of rows affected.
@@ -29,10 +29,6 @@ namespace System.Data.OleDb
         public int ExecuteNonQuery()
         {
             return Execute(command => command.ExecuteNonQuery());
-        }
-
-        public void Dispose()
-        {
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace System.Data.OleDb
             SelectCommand = selectCommand;
         }
 
-        public OleDbCommand SelectCommand { get; set; }
+        public OleDbCommand SelectCommand { get; private set; }
 
         /// <summary>
         /// Adds the result's columns and rows; a logical (L) column gives booleans. Returns the

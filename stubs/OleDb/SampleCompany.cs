@@ -103,7 +103,10 @@ namespace SampleData
             }
         }
 
-        private static void Insert(string folder, string name, params (string Field, object Value)[] values)
+        /// <summary>
+        /// Adds a row to the table in the file folder/name.dbf.
+        /// </summary>
+        public static void Insert(string folder, string name, params (string Field, object Value)[] values)
         {
             Execute(folder, name, string.Format("INSERT INTO {0} ({1}) VALUES ({2})", name,
                 string.Join(", ", values.Select(v => v.Field)), string.Join(", ", values.Select(v => "@" + v.Field))), values);
