@@ -75,6 +75,13 @@ namespace ObviNo.Connectors45.DBF.Example
                     Console.WriteLine("    " + string.Join(", ", record.Fields.Select(f => f.Id + " (" + f.Description + ")")));
                 }
             }
+            var reader = extender as ICustomReader;
+            if (reader != null)
+            {
+                IList<ReaderOption> options = reader.GetReaderOptions("en");
+                reader.ValidateSettings(new TransformDefinition(), options, new string[0]);
+                Console.WriteLine("reader options: {0}; settings valid, {1} imports after reload", options.Count, extender.PermittedImports.Count);
+            }
         }
 
         private static void Pull(string table, SystemConnectorDTO system)

@@ -49,16 +49,10 @@ namespace Realisable.Data.Transform
             return value;
         }
 
-        /// <summary>
-        /// Without overwrite, a field that is already set keeps its value.
-        /// </summary>
         public void SetFieldValue(string fieldName, object value, bool overwrite)
         {
-            if (overwrite || !IsFieldSet(fieldName))
-            {
-                _values[fieldName] = value;
-                _setFields.Add(fieldName);
-            }
+            _values[fieldName] = value;
+            _setFields.Add(fieldName);
         }
     }
 
