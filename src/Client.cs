@@ -21,10 +21,10 @@ namespace ObviNo.Connectors45.DBF
         private string _companyId;
         private string _uncPath;
         private List<DBFTable> _DBFTablesList;
+        private static readonly object _sonoLock = new object();
 
         /// <summary>
-        /// Built on first use and then cached for the life of the client. A later Connect to
-        /// another company still sees the first company's tables, and calling this before Connect
+        /// Built on first use and then cached until the next Connect; calling this before Connect
         /// queries with no connection string.
         /// </summary>
         public List<DBFTable> DataDictionary
@@ -115,6 +115,7 @@ namespace ObviNo.Connectors45.DBF
 
             _companyId = tokens["Coid"];    // Get the Company Id and set it
             _uncPath = tokens["Path"];      // Get the UNC Path and set it
+            _DBFTablesList = null;          // The next use builds this company's dictionary
         }
         #endregion
 
@@ -138,8 +139,8 @@ namespace ObviNo.Connectors45.DBF
                     // dictionary has to lower-case its key as well.
                     string tableName = row["Tablid"].ToString().ToLower().Trim();
                     string proTablePath = row["cdosdbf"].ToString().Trim();                         // e.g., V:\Prodata\ICI1\ICILOC.
-                    // The root comes from the path itself, so a stored path with no drive or UNC
-                    // root gives an empty root for the Replace below.
+                    // The root comes from the path itself; a stored path with no drive or UNC root
+                    // has none, and the whole path then goes under the UNC path.
                     string proTableRootPath = Path.GetPathRoot(proTablePath);                       //       V:\ (Compare with Base Company [BBDAT\ICILOC.])
                     string fieldName = row["Fldsid"].ToString().ToLower().Trim();
                     string fieldDescription = row["descrip"].ToString().ToLower().Trim();
@@ -157,7 +158,7 @@ namespace ObviNo.Connectors45.DBF
 
                     // Build the full path to the table file
                     proTablePath = string.Format(@"{0}{1}{2}.dbf",
-                        proTablePath.Replace(proTableRootPath, _uncPath),        // Replace DBase locations with UNC path.
+                        _uncPath + proTablePath.Substring(proTableRootPath?.Length ?? 0), // Replace DBase locations with UNC path.
                         tableName,                                               // Add table name (to the path).
                         _companyId);                                             // e.g., V:\PROFILES\ICI1\ICILOC
                     #endregion
@@ -510,25 +511,28 @@ namespace ObviNo.Connectors45.DBF
         /// <returns></returns>
         public int GetNextSono()
         {
-            // Read and write are two separate commands with no lock or transaction between them,
-            // so two callers running together can read the same int1 and get the same number.
+            // Read and write are two separate commands, so callers in this process take turns
+            // between them; otherwise two could read the same int1 and get the same number.
             TraceWriter.Write("GetNextSono()", "GetNextSono");
-            Dictionary<string, string> sysData = GetSysdataDictionaryForModule("SO");
-            if (sysData.ContainsKey("int1"))
+            lock (_sonoLock)
             {
-                string sonoValue = sysData["int1"];
-                int sonoValueAsInt;
-                if (int.TryParse(sonoValue, out sonoValueAsInt))
+                Dictionary<string, string> sysData = GetSysdataDictionaryForModule("SO");
+                if (sysData.ContainsKey("int1"))
                 {
-                    // int1 holds the last number issued. It is incremented and written back before
-                    // returning, so a stored 1041 returns 1042 and leaves 1042 in sysdata.
-                    int nextSonoValue = sonoValueAsInt + 1;
-                    UpdateSonoValue(nextSonoValue);
-                    return nextSonoValue;
+                    string sonoValue = sysData["int1"];
+                    int sonoValueAsInt;
+                    if (int.TryParse(sonoValue, out sonoValueAsInt))
+                    {
+                        // int1 holds the last number issued. It is incremented and written back before
+                        // returning, so a stored 1041 returns 1042 and leaves 1042 in sysdata.
+                        int nextSonoValue = sonoValueAsInt + 1;
+                        UpdateSonoValue(nextSonoValue);
+                        return nextSonoValue;
+                    }
+                    throw new Exception("Unable to parse sono to int.");
                 }
-                throw new Exception("Unable to parse sono to int.");
+                throw new Exception("Sysdata does not contain field 'int1'.");
             }
-            throw new Exception("Sysdata does not contain field 'int1'.");
         }
 
         /// <summary>
@@ -750,21 +754,20 @@ namespace ObviNo.Connectors45.DBF
         }
 
         /// <summary>
-        /// Get all rows of a table from the Data Dictionary; errors are logged and an empty table is returned.
+        /// Get all rows of a table from the Data Dictionary; errors are logged and rethrown.
         /// </summary>
         /// <param name="tableName"></param>
         /// <returns></returns>
         private DataTable GetTable(string tableName)
         {
-            // The connection opens outside the try, so an open failure throws, while query
-            // failures are only logged and give back an empty table.
+            // The query text is built before the connection opens, so a dictionary failure
+            // leaves no connection open. A table missing from the dictionary gives an empty query
+            // text, and the resulting provider error is logged and rethrown.
+            var myQueryString = this.GetQueryForTable(tableName);
             OleDbConnection conn = new OleDbConnection(_connectionString);
             conn.Open();
 
             DataTable dt = new DataTable();
-            // A table missing from the dictionary gives an empty query text, and the resulting
-            // provider error is swallowed here as an empty result.
-            var myQueryString = this.GetQueryForTable(tableName);
             try
             {
                 OleDbCommand myCommand = new OleDbCommand(myQueryString, conn);
@@ -774,6 +777,7 @@ namespace ObviNo.Connectors45.DBF
             catch (Exception ex)
             {
                 TraceWriter.WriteError(ex.Message, "GetTable");
+                throw;
             }
             finally
             {
@@ -958,9 +962,8 @@ namespace ObviNo.Connectors45.DBF
                     DateTime datetime;
                     if (DateTime.TryParse(value, out datetime))
                     {
-                        // The date is wrapped in braces as a date literal, but formatted with the
-                        // current culture, so the text inside depends on the machine's settings.
-                        return "{" + datetime + "}";
+                        // The strict date literal reads the same whatever the machine's culture.
+                        return "{^" + datetime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "}";
                     }
                     throw new Exception(string.Format("Unable to parse '{0}' to DateTime.", value));
                 case "Y":

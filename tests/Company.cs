@@ -68,9 +68,28 @@ namespace ObviNo.Connectors45.DBF.Tests
             {
                 process.Initialise(Definition(importType), new TransactionIterator(transactions.ToList()), false, errorAction,
                     eERPUpdateOperation.Batch, System, audit);
-                process.Process();
+                try
+                {
+                    process.Process();
+                }
+                catch (Exception ex)
+                {
+                    audit.Failure = ex;
+                }
             }
             return audit;
+        }
+
+        /// <summary>
+        /// Runs a statement on a table's file directly.
+        /// </summary>
+        public void Execute(string table, string sql)
+        {
+            using (var connection = new SqliteConnection("Pooling=False;Data Source=" + Path.Combine(Folder, table + ".dbf")))
+            {
+                connection.Open();
+                new SqliteCommand(sql, connection).ExecuteNonQuery();
+            }
         }
 
         /// <summary>
@@ -119,6 +138,11 @@ namespace ObviNo.Connectors45.DBF.Tests
         public List<string> Events { get; } = new List<string>();
 
         public List<string> Errors { get; } = new List<string>();
+
+        /// <summary>
+        /// What Process threw, which the host takes as a failed transform.
+        /// </summary>
+        public Exception Failure { get; set; }
 
         public void OnProcess(string transformId, Transaction transaction) { Events.Add("process " + transaction.TransactionId); }
 

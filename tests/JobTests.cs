@@ -1,11 +1,17 @@
 using System;
 using System.Drawing;
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using Realisable.Connectors;
 using Realisable.Data.Transform;
 using Realisable.Resources;
 using SampleData;
 using Xunit;
+
+// One test changes the process's trace setting, which every test reads.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ObviNo.Connectors45.DBF.Tests
 {
@@ -51,6 +57,10 @@ namespace ObviNo.Connectors45.DBF.Tests
             using (var company = new Company())
             using (var reader = new PullDataInterop())
             {
+                // A stored folder with no root lies under the company Path.
+                Directory.CreateDirectory(Path.Combine(company.Folder, "co01"));
+                File.Move(Path.Combine(company.Folder, "arcust01.dbf"), Path.Combine(company.Folder, "co01", "arcust01.dbf"));
+                company.Execute("sycpath", @"UPDATE sycpath SET cdosdbf = 'co01\' WHERE tablid = 'ARCUST'");
                 reader.Initialise(Company.Definition("arcust"), false, company.System);
                 string[] fieldIds = { "custno", "company", "gllink" };
 
@@ -87,25 +97,35 @@ namespace ObviNo.Connectors45.DBF.Tests
         [Fact]
         public void PushCustomersUpdatesAnExistingOneAndInsertsANewOne()
         {
-            using (var company = new Company())
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            // Day before month: a date must not be stored in the machine's order.
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+            try
             {
-                Audit audit = company.Push("2", eTransformErrorAction.DiscardTransaction,
-                    company.Transaction("2", "Customers", "custno", "C100", "city", "Capital City"),
-                    company.Transaction("2", "Customers", "custno", "C300", "company", "O'Brien Tools", "credlim", "7500",
-                        "lastsale", "2026-12-01", "taxable", "true"));
+                using (var company = new Company())
+                {
+                    Audit audit = company.Push("2", eTransformErrorAction.DiscardTransaction,
+                        company.Transaction("2", "Customers", "custno", "C100", "city", "Capital City"),
+                        company.Transaction("2", "Customers", "custno", "C300", "company", "O'Brien Tools", "credlim", "7500",
+                            "lastsale", "2026-12-01", "taxable", "true"));
 
-                Assert.Equal(new[] { "process Customers", "update Customers", "process Customers", "insert Customers" }, audit.Events);
-                var rows = company.Rows("arcust01").ToDictionary(r => r["custno"]);
-                Assert.Equal(3, rows.Count);
-                Assert.Equal("Capital City", rows["C100"]["city"]);
-                Assert.Equal("Acme Hardware", rows["C100"]["company"]);
-                // A new customer's values as given, over the table's defaults.
-                Assert.Equal("O'Brien Tools", rows["C300"]["company"]);
-                Assert.Equal(7500L, rows["C300"]["credlim"]);
-                Assert.Equal(new DateTime(2026, 12, 1), DateTime.Parse((string)rows["C300"]["lastsale"]));
-                Assert.Equal(1L, rows["C300"]["taxable"]);
-                Assert.Equal(0L, rows["C300"]["pdays"]);
-                Assert.Equal("", rows["C300"]["terr"]);
+                    Assert.Equal(new[] { "process Customers", "update Customers", "process Customers", "insert Customers" }, audit.Events);
+                    var rows = company.Rows("arcust01").ToDictionary(r => r["custno"]);
+                    Assert.Equal(3, rows.Count);
+                    Assert.Equal("Capital City", rows["C100"]["city"]);
+                    Assert.Equal("Acme Hardware", rows["C100"]["company"]);
+                    // A new customer's values as given, over the table's defaults.
+                    Assert.Equal("O'Brien Tools", rows["C300"]["company"]);
+                    Assert.Equal(7500L, rows["C300"]["credlim"]);
+                    Assert.Equal(new DateTime(2026, 12, 1), DateTime.Parse((string)rows["C300"]["lastsale"], CultureInfo.InvariantCulture));
+                    Assert.Equal(1L, rows["C300"]["taxable"]);
+                    Assert.Equal(0L, rows["C300"]["pdays"]);
+                    Assert.Equal("", rows["C300"]["terr"]);
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 

@@ -57,8 +57,8 @@ namespace System.Data.OleDb
 
         /// <summary>
         /// Outside quoted strings: attaches each table named after FROM, JOIN, INTO or UPDATE and
-        /// points the reference at it, and rewrites FoxPro literals: {date} to a string, {} to NULL,
-        /// .T. and .F. to 1 and 0.
+        /// points the reference at it, and rewrites FoxPro literals: {date} and {^date} to a string,
+        /// {} to NULL, .T. and .F. to 1 and 0.
         /// </summary>
         private string Translate(SqliteConnection sqlite)
         {
@@ -68,7 +68,7 @@ namespace System.Data.OleDb
             {
                 string part = TableReference.Replace(parts[i], m => m.Groups[1].Value + Attach(sqlite, m.Groups[2].Value, aliases));
                 part = Regex.Replace(part, @"\{\s*\}", "NULL");
-                part = Regex.Replace(part, @"\{([^{}]*)\}", m => "'" + m.Groups[1].Value.Trim() + "'");
+                part = Regex.Replace(part, @"\{([^{}]*)\}", m => "'" + m.Groups[1].Value.Trim().TrimStart('^') + "'");
                 part = Regex.Replace(part, @"\.T\.", "1", RegexOptions.IgnoreCase);
                 parts[i] = Regex.Replace(part, @"\.F\.", "0", RegexOptions.IgnoreCase);
             }
