@@ -116,7 +116,16 @@ namespace ObviNo.Connectors45.DBF.Example
             {
                 process.Initialise(definition, new TransactionIterator(transactions), false,
                     errorAction.ConvertTo<eTransformErrorAction>(), eERPUpdateOperation.Batch, system, new PrintingAuditController());
-                process.Process();
+                try
+                {
+                    process.Process();
+                }
+                catch (Exception ex)
+                {
+                    // The host marks the transform failed.
+                    Console.WriteLine("transform failed: " + ex.Message);
+                    return;
+                }
             }
             Console.WriteLine("done");
         }

@@ -66,8 +66,9 @@ namespace ObviNo.Connectors45.DBF
             catch (Exception ex)
             {
                 // Every exception, including a HaltTransform rethrow or an unsupported type, is
-                // only traced here. Process still returns normally to its caller.
+                // traced here and passed on, so the caller sees the transform fail.
                 TraceWriter.WriteError("PushDataInterop.Process(EXCEPTION) - {0}", ex.Message);
+                throw;
             }
             finally
             {
@@ -113,7 +114,8 @@ namespace ObviNo.Connectors45.DBF
         private IImportProcess CreateImportObject()
         {
             // The import-type option text is converted to ImportTypeEnum. Any type other than
-            // Customers or SalesOrder throws NotImplementedException, which Process catches.
+            // Customers or SalesOrder throws NotImplementedException, which Process traces and
+            // passes on.
             ImportTypeEnum impType = _transformDef.Options.GetProperty<string>(Realisable.Resources.GlobalResources.SYS_CONNECT_TRAN_TYPE_OPT).ConvertTo<ImportTypeEnum>();
             
 

@@ -281,12 +281,17 @@ namespace ObviNo.Connectors45.DBF
                         }
                         else
                         {
-                            // A failed header insert is only traced, and processing carries on to
-                            // the comment, address and lines.
+                            // A failed header insert stops this order before its comment, address
+                            // and lines.
                             TraceWriter.Write("Insert failed.");
+                            throw new Exception("SOMAST insert failed.");
                         }
                         if (helper.Insert(socomm))
                         {
+                        }
+                        else
+                        {
+                            _wrapper.LogWarning(transaction, "SOCOMM 'INSERT' failed.");
                         }
                         // The address gets the transaction's fields only here, after the header
                         // and comment inserts.
@@ -361,9 +366,11 @@ namespace ObviNo.Connectors45.DBF
             }
             finally
             {
-                // This check has no effect.
+                // A detail error that left the child loop leaves the iterator on a detail; it goes
+                // back to the header so the next header is read at the right level.
                 if (_iterator.Item().TransactionId != SALES_INV_HDR)
                 {
+                    _iterator.MoveParent();
                 }
             }
         }

@@ -173,6 +173,7 @@ namespace ObviNo.Connectors45.DBF.Tests
                     company.Transaction("4", "Items", "sku", "X-1"));
 
                 Assert.Empty(audit.Events);
+                Assert.IsType<NotImplementedException>(audit.Failure);
                 Assert.Equal(refusals + 1, Company.TraceLog().Split(refusal).Length);
                 Assert.Equal(2, company.Rows("arcust01").Count);
                 Assert.Equal(1041L, company.Rows("sysdata").Single(r => (string)r["sysid"] == "SO01")["int1"]);

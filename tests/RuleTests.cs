@@ -38,6 +38,40 @@ namespace ObviNo.Connectors45.DBF.Tests
 
                 Assert.Contains("Unable to find custno C999 in system.", audit.Errors.First());
                 Assert.Equal(ordersWritten, company.Rows("somast01").Count);
+                // Abort fails the whole transform.
+                Assert.Equal(errorAction == eTransformErrorAction.Abort, audit.Failure != null);
+            }
+        }
+
+        [Fact]
+        public void ALineThatFailsUnderSkipEndsItsOrderAndTheNextOrderIsStillWritten()
+        {
+            using (var company = new Company())
+            {
+                Transaction first = company.Transaction("3", "SalesOrder", "custno", "C100");
+                first.Children.Add(company.Transaction("3", "SalesOrderDetail", "item", "W100", "qtyord", "lots"));
+                first.Children.Add(company.Transaction("3", "SalesOrderDetail", "item", "B200", "qtyord", "2"));
+
+                Audit audit = company.Push("3", eTransformErrorAction.Skip, first,
+                    company.Transaction("3", "SalesOrder", "custno", "C200"));
+
+                Assert.Equal(new[] { "process SalesOrder", "process SalesOrderDetail", "error SalesOrderDetail", "error SalesOrder",
+                    "process SalesOrder", "insert SalesOrder" }, audit.Events);
+                Assert.Equal(new object[] { "C100", "C200" }, company.Rows("somast01").Select(r => r["custno"]));
+                Assert.Empty(company.Rows("sotran01"));
+            }
+        }
+
+        [Fact]
+        public void CallersTakingOrderNumbersTogetherEachGetTheirOwn()
+        {
+            using (var company = new Company())
+            {
+                int[] numbers = Enumerable.Range(0, 16).AsParallel().WithDegreeOfParallelism(16)
+                    .Select(_ => new Client(company.System).GetNextSono()).ToArray();
+
+                Assert.Equal(Enumerable.Range(1042, 16), numbers.OrderBy(n => n));
+                Assert.Equal(1057L, company.Rows("sysdata").Single(r => (string)r["sysid"] == "SO01")["int1"]);
             }
         }
 
@@ -67,6 +101,7 @@ namespace ObviNo.Connectors45.DBF.Tests
                     company.Transaction("2", "Customers", "custno", "C300"));
 
                 Assert.Empty(audit.Events);
+                Assert.Contains("Invalid Data Structure", audit.Failure.Message);
                 Assert.Equal(2, company.Rows("arcust01").Count);
             }
         }
