@@ -60,10 +60,17 @@ namespace ObviNo.Connectors45.DBF
                     // If the PRODEBUG setting is missing, tracing stays off.
                     if (ConfigurationUtil.HasConfigSetting(TRACE_FLAG))
                     {
-                        // If the setting cannot be converted to bool, the exception comes out of
-                        // the Write call that triggered this first read.
-                        _trace = Converter.ConvertTo<bool>(
-                            ConfigurationUtil.ConfigurationSetting(TRACE_FLAG));
+                        // A setting that cannot be converted to bool leaves tracing off, since
+                        // logging must never stop an import.
+                        try
+                        {
+                            _trace = Converter.ConvertTo<bool>(
+                                ConfigurationUtil.ConfigurationSetting(TRACE_FLAG));
+                        }
+                        catch
+                        {
+                            // Ignore failures.
+                        }
                     }
                     _initialized = true;
                 }
@@ -76,9 +83,9 @@ namespace ObviNo.Connectors45.DBF
         /// <summary>
         /// Write an exception message file is tracing is enabled.
         /// </summary>
-        public static void WriteException(Exception e)
+        public static void WriteException(Exception e, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0)
         {
-            Write(e.Message);
+            Write(e.Message, memberName, sourceFilePath, sourceLineNumber);
         }
 
         /// <summary>

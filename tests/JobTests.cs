@@ -205,5 +205,33 @@ namespace ObviNo.Connectors45.DBF.Tests
                 Assert.Contains("Connect(***, Coid=01;Path=" + company.Folder + ")", Company.TraceLog());
             }
         }
+
+        [Fact]
+        public void ATraceSettingThatIsNotABooleanDoesNotStopTheJob()
+        {
+            // The setting is read once a process; this starts the trace writer afresh.
+            Type traceWriter = typeof(Client).Assembly.GetType("ObviNo.Connectors45.DBF.TraceWriter");
+            Action restart = () =>
+            {
+                traceWriter.GetField("_initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+                traceWriter.GetField("_trace", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            };
+            using (var company = new Company())
+            {
+                try
+                {
+                    Environment.SetEnvironmentVariable("PRODEBUG", "maybe");
+                    restart();
+
+                    var extender = new PullMetaExtender { ConnectorSettings = company.System };
+                    Assert.Equal(7, extender.PermittedImports.Count);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("PRODEBUG", "true");
+                    restart();
+                }
+            }
+        }
     }
 }
