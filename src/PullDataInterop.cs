@@ -93,8 +93,8 @@ namespace ObviNo.Connectors45.DBF
             ReaderPositionState state = _readerState.Peek();
 
             // Position starts at -1, so the first MoveNext lands on index 0 and returns false for
-            // a level with no records.
-            if (state.CurrentNodes.Count > state.CurrentPosition + 1)
+            // a level with no records, or for the empty state of a missing level.
+            if (state.CurrentNodes != null && state.CurrentNodes.Count > state.CurrentPosition + 1)
             {
                 state.CurrentNode = state.CurrentNodes[++state.CurrentPosition];
                 return true;

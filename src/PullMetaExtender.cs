@@ -46,21 +46,22 @@ namespace ObviNo.Connectors45.DBF
             {
                 // Metadata is reloaded only on the first set or when SystemId changes. Setting the
                 // same system again keeps the cached document and flags. A null value throws at
-                // value.SystemId.
+                // value.SystemId. The settings are kept only once their document is loaded, so a
+                // failed load is tried again.
                 if (_connectorSettings == null || _connectorSettings.SystemId != value.SystemId)
                 {
-                    _connectorSettings = value;
                     // The flags refer to records of the previous metadata document, so they start
                     // empty again.
                     _updateFlag = new Dictionary<string, bool>();
 
-                    OpenConnection(_connectorSettings);
+                    OpenConnection(value);
                     var metadoc = _client.XmlDocumentPullMetaData();
                     CloseConnection();
 
                     XmlDocument doc = new XmlDocument();
                     doc.LoadXml(metadoc);
                     _metaDocument = PullConnectorMetaGatherer.RetrieveMetaDocument(doc);
+                    _connectorSettings = value;
                 }
             }
         }
@@ -180,11 +181,12 @@ namespace ObviNo.Connectors45.DBF
         }
 
         /// <summary>
-        /// Ignores its arguments and reloads metadata from the current settings. _updateFlag is
-        /// kept, so records already marked are not described again on the reloaded document.
+        /// Ignores its arguments and reloads metadata from the current settings. The flags start
+        /// empty again, so the reloaded document's records are described on the next set.
         /// </summary>
         public void ValidateSettings(Realisable.JobDefinition.TransformDefinition transformDefinition, IList<ReaderOption> options, string[] optionValues)
         {
+            _updateFlag = new Dictionary<string, bool>();
             OpenConnection(_connectorSettings);
             var metadoc = _client.XmlDocumentPullMetaData();
             CloseConnection();

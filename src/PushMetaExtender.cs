@@ -67,12 +67,12 @@ namespace ObviNo.Connectors45.DBF
             set
             {
                 // The metadata is loaded only when the system id changes. Setting the same system
-                // again keeps the cached document, and a null value throws.
+                // again keeps the cached document, and a null value throws. The settings are kept
+                // only once their document is loaded, so a failed load is tried again.
                 if (_connectorSettings == null ||
                     _connectorSettings.SystemId != value.SystemId)
                 {
-                    _connectorSettings = value;
-                    OpenConnection(_connectorSettings);
+                    OpenConnection(value);
 
                     // The connection is opened only long enough to fetch the metadata XML.
                     string xml = _client.XmlDocumentPushMetaData();
@@ -81,6 +81,7 @@ namespace ObviNo.Connectors45.DBF
                     XmlDocument xmlDocument = new XmlDocument();
                     xmlDocument.LoadXml(xml);
                     _metaDocument = new MetaDataDocument(xmlDocument);
+                    _connectorSettings = value;
                 }
             }
         }
